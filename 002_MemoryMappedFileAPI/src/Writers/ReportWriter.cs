@@ -1,0 +1,96 @@
+using System;
+using MemoryMappedFileAPI.Readers;
+using System.IO.MemoryMappedFiles;
+
+namespace MemoryMappedFileAPI.Writers
+{
+    class ReportWriter
+    {
+        private MemoryMappedViewAccessor ContentFileView;
+
+        private HeaderReader HeaderReader;
+        public ReportWriter(MemoryMappedViewAccessor contentFileView)
+        {
+            ContentFileView = contentFileView;
+            HeaderReader = new HeaderReader(ContentFileView);
+        }
+
+        public void WriteToMMF(string filter, string tag, ulong responseTime)
+        {
+            MemoryMappedBinaryReaderWriter mmbrw = new MemoryMappedBinaryReaderWriter();
+            DateTime dt = new DateTime(1970,1,1);
+            // Seconds since the Unix epoch, counted in UTC; there are 10,000,000 ticks per second.
+            var timestamp = (ulong)(DateTime.UtcNow.Ticks-dt.Ticks)/10000000;
+            // The header count is raised before the slot is written, so a reader without the mutex
+            // may see the new item before its data is there.
+            var temp = UpdateItemCount();
+            var MaxNumberOfPlacements = HeaderReader.ReadMaxCount();
+            int offset = 0;
+            if(temp>1)
+            {
+                offset = HeaderReader.ReadOffset(temp - 1);
+            }
+
+            
+            int i = 0;
+            int size = 16;
+            
+            byte[] filterarray = new byte[size];
+            byte curbyte;
+
+            foreach(var letter in filter.ToCharArray())
+            {
+                curbyte = (byte)letter;
+                // At most 15 characters are kept, so the 16-byte field always ends in NUL.
+                // Characters above 255 are truncated to a single byte.
+                if(i<size-1)
+                {
+                    filterarray[i++] = curbyte;
+                }
+            }
+
+            ContentFileView.WriteArray(16 + MaxNumberOfPlacements * 4 + offset, filterarray, 0, filterarray.Length);
+            ContentFileView.Write(16 + MaxNumberOfPlacements * 4 + 16 + offset, responseTime);
+
+            i = 0;
+            size = 64;
+            byte[] tagarray = new byte[size];
+            foreach (var letter in tag.ToCharArray())
+            {
+                curbyte = (byte)letter;
+                // Tags longer than 60 characters keep 60 and then get "..." added, leaving the
+                // final byte as NUL.
+                if (i < size-4)
+                {
+                    tagarray[i++] = curbyte;
+                }
+                else if (i < size-1)
+                {
+                    tagarray[i++] = (byte)46; 
+                }
+            }
+            ContentFileView.WriteArray(16 + MaxNumberOfPlacements * 4 + 20 + offset, tagarray, 0, tagarray.Length);
+
+            ContentFileView.Write(16 + MaxNumberOfPlacements * 4 + 84 + offset, timestamp);
+            ContentFileView.Write(16 + MaxNumberOfPlacements * 4 + 88 + offset, 1111L);
+            ContentFileView.Write(16 + MaxNumberOfPlacements * 4 + 92 + offset, (short)443);
+            // 95 is the last byte of a record (the port ends at +93). The value is stored as a
+            // short, so offsets above 32767 wrap around.
+            short pos = temp > 1 ? (short)(95 + offset) : (short)(95);
+
+            // The end position is written to table entry temp, which ReadOffset(temp) reads when
+            // locating the next item.
+            int index_shtoka = 16 + (4 * (temp>1?(temp-1):0));
+            //Каде писнуваш за офсет
+            ContentFileView.Write(index_shtoka, pos);
+        }
+
+        private int UpdateItemCount()
+        {
+            int itemCount = HeaderReader.ReadItemCount() + 1;
+            ContentFileView.Write(12, (System.Int16)itemCount);
+            return itemCount;
+        }
+
+    }
+}
