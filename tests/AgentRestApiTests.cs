@@ -1,17 +1,142 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using AgentRestApi;
+using AgentRestApi.Report;
+using Stubs;
 using Xunit;
 
 namespace Tests
 {
-    [Collection("port 4007")]
+    /// <summary>
+    /// These tests use port 4007, so they stay in one class and never run in parallel.
+    /// </summary>
     public class AgentRestApiTests
     {
+        private const string TwoSites =
+            "wbm.sites.shop.host = shop.example.com:443\n" +
+            "wbm.sites.shop.tag1.id = Checkout\n" +
+            "wbm.sites.shop.tag1.regexp = /checkout\n" +
+            "wbm.sites.shop.tag1.url.regexp = https,x,/checkout/done\n" +
+            "wbm.sites.shop.timeout = 30\n" +
+            "wbm.sites.shop.initialtimeout = 60\n" +
+            "wbm.sites.news.host = news.example.com:80\n" +
+            "wbm.sites.news.tag1.id = Front\n" +
+            "wbm.sites.news.tag2.id = Article\n" +
+            "wbm.sites.news.tag2.regexp = /article\n";
+
+        private readonly StringWriter AgentOutput = new StringWriter();
+
+        private AgentRestServer StartAgent(string configText)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, configText);
+            var agent = new AgentRestServer(path, AgentOutput);
+            agent.Start();
+            return agent;
+        }
+
         [Fact]
         public void ReadConfigAsJsonReportsAnErrorWhenTheAgentDoesNotAnswer()
         {
             var json = new AgentRestApiFacade().ReadConfigAsJson(0);
 
             Assert.NotNull(json["error"]);
+        }
+
+        [Fact]
+        public void ReadConfigAsJsonParsesEverySite()
+        {
+            var agent = StartAgent(TwoSites);
+            try
+            {
+                var json = new AgentRestApiFacade().ReadConfigAsJson(0);
+
+                Assert.Equal(1, (int)json["ConfigID"]);
+                var shop = json["SitesToMonitor"][0];
+                Assert.Equal("shop", (string)shop["FilterName"]);
+                Assert.Equal(new[] { "shop.example.com" }, shop["URL"].ToObject<string[]>());
+                Assert.Equal("Checkout", (string)shop["Tags"][0]["TagName"]);
+                Assert.Equal(new[] { "/checkout", "/checkout/done" }, shop["Tags"][0]["RegExp"].ToObject<string[]>());
+                Assert.Equal(30, (int)shop["Timeout"]);
+                Assert.Equal(60, (int)shop["InitialTimeout"]);
+                var news = json["SitesToMonitor"][1];
+                Assert.Equal("news", (string)news["FilterName"]);
+                Assert.Equal(new[] { "Front", "Article" }, new[] { (string)news["Tags"][0]["TagName"], (string)news["Tags"][1]["TagName"] });
+                Assert.Equal(new[] { "/article" }, news["Tags"][1]["RegExp"].ToObject<string[]>());
+                Assert.Equal(2, json["SitesToMonitor"].Count());
+            }
+            finally
+            {
+                agent.Stop();
+            }
+        }
+
+        [Fact]
+        public void ReadConfigAsJsonReturnsNullWhenTheIdIsUnchanged()
+        {
+            var agent = StartAgent(TwoSites);
+            try
+            {
+                Assert.Null(new AgentRestApiFacade().ReadConfigAsJson(1));
+            }
+            finally
+            {
+                agent.Stop();
+            }
+        }
+
+        [Fact]
+        public void TagsOutOfOrderGiveNoSitesButKeepTheId()
+        {
+            var agent = StartAgent("wbm.sites.shop.host = shop.example.com:443\nwbm.sites.shop.tag2.id = Checkout\n");
+            try
+            {
+                var json = new AgentRestApiFacade().ReadConfigAsJson(0);
+
+                Assert.Equal(1, (int)json["ConfigID"]);
+                Assert.Empty(json["SitesToMonitor"]);
+            }
+            finally
+            {
+                agent.Stop();
+            }
+        }
+
+        [Fact]
+        public void WriteReportSendsTheReportToTheAgent()
+        {
+            var agent = StartAgent(TwoSites);
+            try
+            {
+                new AgentRestApiFacade().WriteReport(new ReportContent("shop.example", 250, "Check out", 1700000000, "Firefox 120"));
+
+                Assert.Equal("report: filtername=shop_example tag=Check out timestamp=1700000000 responsetime=250 browser=Firefox 120",
+                    AgentOutput.ToString().Trim());
+            }
+            finally
+            {
+                agent.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task WriteReportRetriesUntilTheAgentAnswers()
+        {
+            var report = new ReportContent("shop", 100, "Checkout", 1700000000, "Firefox");
+            var sending = Task.Run(() => new AgentRestApiFacade().WriteReport(report));
+            await Task.Delay(500);
+            var agent = StartAgent(TwoSites);
+            try
+            {
+                Assert.Same(sending, await Task.WhenAny(sending, Task.Delay(10000)));
+                Assert.StartsWith("report: filtername=shop tag=Checkout", AgentOutput.ToString());
+            }
+            finally
+            {
+                agent.Stop();
+            }
         }
     }
 }
