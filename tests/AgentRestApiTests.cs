@@ -12,7 +12,7 @@ namespace Tests
     /// <summary>
     /// These tests use port 4007, so they stay in one class and never run in parallel.
     /// </summary>
-    public class AgentRestApiTests
+    public class AgentRestApiTests : IDisposable
     {
         private const string TwoSites =
             "wbm.sites.shop.host = shop.example.com:443\n" +
@@ -27,14 +27,19 @@ namespace Tests
             "wbm.sites.news.tag2.regexp = /article\n";
 
         private readonly StringWriter AgentOutput = new StringWriter();
+        private AgentRestServer Agent;
 
-        private AgentRestServer StartAgent(string configText)
+        private void StartAgent(string configText)
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, configText);
-            var agent = new AgentRestServer(path, AgentOutput);
-            agent.Start();
-            return agent;
+            Agent = new AgentRestServer(path, AgentOutput);
+            Agent.Start();
+        }
+
+        public void Dispose()
+        {
+            Agent?.Stop();
         }
 
         [Fact]
@@ -48,77 +53,49 @@ namespace Tests
         [Fact]
         public void ReadConfigAsJsonParsesEverySite()
         {
-            var agent = StartAgent(TwoSites);
-            try
-            {
-                var json = new AgentRestApiFacade().ReadConfigAsJson(0);
+            StartAgent(TwoSites);
+            var json = new AgentRestApiFacade().ReadConfigAsJson(0);
 
-                Assert.Equal(1, (int)json["ConfigID"]);
-                var shop = json["SitesToMonitor"][0];
-                Assert.Equal("shop", (string)shop["FilterName"]);
-                Assert.Equal(new[] { "shop.example.com" }, shop["URL"].ToObject<string[]>());
-                Assert.Equal("Checkout", (string)shop["Tags"][0]["TagName"]);
-                Assert.Equal(new[] { "/checkout", "/checkout/done" }, shop["Tags"][0]["RegExp"].ToObject<string[]>());
-                Assert.Equal(30, (int)shop["Timeout"]);
-                Assert.Equal(60, (int)shop["InitialTimeout"]);
-                var news = json["SitesToMonitor"][1];
-                Assert.Equal("news", (string)news["FilterName"]);
-                Assert.Equal(new[] { "Front", "Article" }, new[] { (string)news["Tags"][0]["TagName"], (string)news["Tags"][1]["TagName"] });
-                Assert.Equal(new[] { "/article" }, news["Tags"][1]["RegExp"].ToObject<string[]>());
-                Assert.Equal(2, json["SitesToMonitor"].Count());
-            }
-            finally
-            {
-                agent.Stop();
-            }
+            Assert.Equal(1, (int)json["ConfigID"]);
+            var shop = json["SitesToMonitor"][0];
+            Assert.Equal("shop", (string)shop["FilterName"]);
+            Assert.Equal(new[] { "shop.example.com" }, shop["URL"].ToObject<string[]>());
+            Assert.Equal("Checkout", (string)shop["Tags"][0]["TagName"]);
+            Assert.Equal(new[] { "/checkout", "/checkout/done" }, shop["Tags"][0]["RegExp"].ToObject<string[]>());
+            Assert.Equal(30, (int)shop["Timeout"]);
+            Assert.Equal(60, (int)shop["InitialTimeout"]);
+            var news = json["SitesToMonitor"][1];
+            Assert.Equal("news", (string)news["FilterName"]);
+            Assert.Equal(new[] { "Front", "Article" }, new[] { (string)news["Tags"][0]["TagName"], (string)news["Tags"][1]["TagName"] });
+            Assert.Equal(new[] { "/article" }, news["Tags"][1]["RegExp"].ToObject<string[]>());
+            Assert.Equal(2, json["SitesToMonitor"].Count());
         }
 
         [Fact]
         public void ReadConfigAsJsonReturnsNullWhenTheIdIsUnchanged()
         {
-            var agent = StartAgent(TwoSites);
-            try
-            {
-                Assert.Null(new AgentRestApiFacade().ReadConfigAsJson(1));
-            }
-            finally
-            {
-                agent.Stop();
-            }
+            StartAgent(TwoSites);
+            Assert.Null(new AgentRestApiFacade().ReadConfigAsJson(1));
         }
 
         [Fact]
         public void TagsOutOfOrderGiveNoSitesButKeepTheId()
         {
-            var agent = StartAgent("wbm.sites.shop.host = shop.example.com:443\nwbm.sites.shop.tag2.id = Checkout\n");
-            try
-            {
-                var json = new AgentRestApiFacade().ReadConfigAsJson(0);
+            StartAgent("wbm.sites.shop.host = shop.example.com:443\nwbm.sites.shop.tag2.id = Checkout\n");
+            var json = new AgentRestApiFacade().ReadConfigAsJson(0);
 
-                Assert.Equal(1, (int)json["ConfigID"]);
-                Assert.Empty(json["SitesToMonitor"]);
-            }
-            finally
-            {
-                agent.Stop();
-            }
+            Assert.Equal(1, (int)json["ConfigID"]);
+            Assert.Empty(json["SitesToMonitor"]);
         }
 
         [Fact]
         public void WriteReportSendsTheReportToTheAgent()
         {
-            var agent = StartAgent(TwoSites);
-            try
-            {
-                new AgentRestApiFacade().WriteReport(new ReportContent("shop.example", 250, "Check out", 1700000000, "Firefox 120"));
+            StartAgent(TwoSites);
+            new AgentRestApiFacade().WriteReport(new ReportContent("shop.example", 250, "Check out", 1700000000, "Firefox 120"));
 
-                Assert.Equal("report: filtername=shop_example tag=Check out timestamp=1700000000 responsetime=250 browser=Firefox 120",
-                    AgentOutput.ToString().Trim());
-            }
-            finally
-            {
-                agent.Stop();
-            }
+            Assert.Equal("report: filtername=shop_example tag=Check out timestamp=1700000000 responsetime=250 browser=Firefox 120",
+                AgentOutput.ToString().Trim());
         }
 
         [Fact]
@@ -126,17 +103,10 @@ namespace Tests
         {
             var report = new ReportContent("shop", 100, "Checkout", 1700000000, "Firefox");
             var sending = Task.Run(() => new AgentRestApiFacade().WriteReport(report));
-            await Task.Delay(500);
-            var agent = StartAgent(TwoSites);
-            try
-            {
-                Assert.Same(sending, await Task.WhenAny(sending, Task.Delay(10000)));
-                Assert.StartsWith("report: filtername=shop tag=Checkout", AgentOutput.ToString());
-            }
-            finally
-            {
-                agent.Stop();
-            }
+            await Task.Delay(1500);
+            StartAgent(TwoSites);
+            Assert.Same(sending, await Task.WhenAny(sending, Task.Delay(10000)));
+            Assert.StartsWith("report: filtername=shop tag=Checkout", AgentOutput.ToString());
         }
     }
 }
