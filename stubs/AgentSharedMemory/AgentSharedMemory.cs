@@ -16,7 +16,7 @@ namespace Stubs
         /// <summary>
         /// How many records the content pool has room for.
         /// </summary>
-        public const short MaxCount = 100;
+        private const short MaxCount = 100;
         private const int RecordSize = 96;
 
         // Held so that the maps live as long as the process.
