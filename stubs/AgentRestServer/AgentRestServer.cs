@@ -67,11 +67,11 @@ namespace Stubs
 
         private string Answer(HttpListenerRequest request, HttpListenerResponse response)
         {
-            string configText = File.ReadAllText(ConfigPath);
             switch (request.Url.AbsolutePath)
             {
                 case "/wbm/id":
                     // A new id exactly when the file's text changed since the last answer.
+                    string configText = File.ReadAllText(ConfigPath);
                     if (configText != LastConfigText)
                     {
                         ConfigId++;
@@ -79,7 +79,7 @@ namespace Stubs
                     }
                     return ConfigId.ToString();
                 case "/wbm/config":
-                    return configText;
+                    return File.ReadAllText(ConfigPath);
                 case "/wbm/measure":
                     var query = request.QueryString;
                     Output.WriteLine("report: filtername={0} tag={1} timestamp={2} responsetime={3} browser={4}",
