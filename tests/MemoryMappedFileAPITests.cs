@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.IO.MemoryMappedFiles;
 using System.Linq;
+using System.Threading;
 using MemoryMappedFileAPI;
 using Stubs;
 using Xunit;
@@ -72,6 +75,51 @@ namespace Tests
             Assert.All(written, r => Assert.InRange(r.TimeStamp, now - 5, now));
             Assert.All(written, r => Assert.Equal(new object[] { 1111UL, 443 }, new object[] { r.IpAdress, r.TcpPort }));
             Assert.Equal(records.Count, Agent.ReadHeader().ItemCount);
+        }
+
+        [Fact]
+        public void ReadReportWaitsForTheWriterThatHoldsTheContentMutex()
+        {
+            var held = new ManualResetEventSlim();
+            new Thread(() =>
+            {
+                using (var mutex = new Mutex(false, "Global\\MM_PguardIEMutex"))
+                {
+                    mutex.WaitOne();
+                    held.Set();
+                    Thread.Sleep(500);
+                    mutex.ReleaseMutex();
+                }
+            }).Start();
+            held.Wait();
+            var watch = Stopwatch.StartNew();
+            Agent.ReadReport();
+            Assert.InRange(watch.ElapsedMilliseconds, 400, 5000);
+        }
+
+        [Fact]
+        public void AFullPoolRefusesARecordAndKeepsTheOthers()
+        {
+            var header = Agent.ReadHeader();
+            for (int i = header.ItemCount; i < header.MaxCount; i++)
+            {
+                Agent.WriteReportData("shop", "Checkout", 250);
+            }
+            try
+            {
+                var first = Agent.ReadReport()[0].FilterName;
+                Assert.Throws<InvalidOperationException>(() => Agent.WriteReportData("news", "Front", 80));
+                Assert.Equal(header.MaxCount, Agent.ReadHeader().ItemCount);
+                Assert.Equal(first, Agent.ReadReport()[0].FilterName);
+            }
+            finally
+            {
+                // The agent empties the pool once it has taken the records.
+                using (var view = MemoryMappedFile.OpenExisting("Global\\MM_PguardIETagFile").CreateViewAccessor())
+                {
+                    view.Write(12, (short)0);
+                }
+            }
         }
 
         [Fact]

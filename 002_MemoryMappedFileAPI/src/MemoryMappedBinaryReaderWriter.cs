@@ -49,9 +49,19 @@ namespace MemoryMappedFileAPI
         // </summary>
         public List<ReportContent> ReadReport()
         {
-            // Reads without taking the content mutex, so a concurrent append may be seen half
-            // written.
-            return ContentReader.ReadContent();
+            // Holds the content mutex, so a concurrent append is never seen half written.
+            using (var mutex = new Mutex(false, "Global\\MM_PguardIEMutex"))
+            {
+                try
+                {
+                    mutex.WaitOne();
+                    return ContentReader.ReadContent();
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
+            }
         }
         
         public ContentHeader ReadHeader()

@@ -47,7 +47,7 @@ namespace MemoryMappedFileAPI.Readers
                 ReaderUtil.ReadString(ContentFileView, 16 + MaxNumberOfPlacements * 4 + 20 + offset),
                 ContentFileView.ReadUInt32(16 + MaxNumberOfPlacements * 4 + 84 + offset),
                 ContentFileView.ReadUInt32(16 + MaxNumberOfPlacements * 4 + 88 + offset),
-                ContentFileView.ReadInt16(16 + MaxNumberOfPlacements * 4 + 92 + offset)
+                ContentFileView.ReadUInt16(16 + MaxNumberOfPlacements * 4 + 92 + offset)
                 );
 
                 reportContents.Add(reportContent);

@@ -21,10 +21,15 @@ namespace MemoryMappedFileAPI.Writers
             DateTime dt = new DateTime(1970,1,1);
             // Seconds since the Unix epoch, counted in UTC; there are 10,000,000 ticks per second.
             var timestamp = (ulong)(DateTime.UtcNow.Ticks-dt.Ticks)/10000000;
-            // The header count is raised before the slot is written, so a reader without the mutex
-            // may see the new item before its data is there.
-            var temp = UpdateItemCount();
+            // The header count is raised only once the slot is written, so a failed write adds no
+            // item.
+            var temp = HeaderReader.ReadItemCount() + 1;
             var MaxNumberOfPlacements = HeaderReader.ReadMaxCount();
+            // The offset table has an entry for MaxCount items and no more.
+            if (temp > MaxNumberOfPlacements)
+            {
+                throw new InvalidOperationException("The content pool is full");
+            }
             int offset = 0;
             if(temp>1)
             {
@@ -58,9 +63,9 @@ namespace MemoryMappedFileAPI.Writers
             foreach (var letter in tag.ToCharArray())
             {
                 curbyte = (byte)letter;
-                // Tags longer than 60 characters keep 60 and then get "..." added, leaving the
+                // Tags longer than 63 characters keep 60 and then get "..." added, leaving the
                 // final byte as NUL.
-                if (i < size-4)
+                if (i < size-4 || tag.Length < size)
                 {
                     tagarray[i++] = curbyte;
                 }
@@ -74,15 +79,15 @@ namespace MemoryMappedFileAPI.Writers
             ContentFileView.Write(16 + MaxNumberOfPlacements * 4 + 84 + offset, timestamp);
             ContentFileView.Write(16 + MaxNumberOfPlacements * 4 + 88 + offset, 1111L);
             ContentFileView.Write(16 + MaxNumberOfPlacements * 4 + 92 + offset, (short)443);
-            // 95 is the last byte of a record (the port ends at +93). The value is stored as a
-            // short, so offsets above 32767 wrap around.
-            short pos = temp > 1 ? (short)(95 + offset) : (short)(95);
+            // 95 is the last byte of a record (the port ends at +93).
+            int pos = temp > 1 ? 95 + offset : 95;
 
             // The end position is written to table entry temp, which ReadOffset(temp) reads when
             // locating the next item.
             int index_shtoka = 16 + (4 * (temp>1?(temp-1):0));
             //Каде писнуваш за офсет
             ContentFileView.Write(index_shtoka, pos);
+            UpdateItemCount();
         }
 
         private int UpdateItemCount()
