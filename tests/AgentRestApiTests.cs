@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using AgentRestApi;
 using AgentRestApi.Report;
@@ -79,13 +81,39 @@ namespace Tests
         }
 
         [Fact]
-        public void TagsOutOfOrderGiveNoSitesButKeepTheId()
+        public void TagsOutOfOrderGiveAnErrorAndNoId()
         {
             StartAgent("wbm.sites.shop.host = shop.example.com:443\nwbm.sites.shop.tag2.id = Checkout\n");
             var json = new AgentRestApiFacade().ReadConfigAsJson(0);
 
-            Assert.Equal(1, (int)json["ConfigID"]);
-            Assert.Empty(json["SitesToMonitor"]);
+            Assert.NotNull(json["error"]);
+            Assert.Null(json["ConfigID"]);
+        }
+
+        [Fact]
+        public void AFailedConfigRequestGivesAnErrorAndNoId()
+        {
+            // An agent that answers the id but not the config.
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://localhost:4007/wbm/id/");
+            listener.Start();
+            Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("2"), 0, 1);
+                context.Response.Close();
+            });
+            try
+            {
+                var json = new AgentRestApiFacade().ReadConfigAsJson(1);
+
+                Assert.NotNull(json["error"]);
+                Assert.Null(json["ConfigID"]);
+            }
+            finally
+            {
+                listener.Close();
+            }
         }
 
         [Fact]

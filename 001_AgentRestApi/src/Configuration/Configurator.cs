@@ -47,7 +47,7 @@ namespace AgentRestApi.Configuration
         private async Task<string> ReadConfigContent()
         {
             var uri = new Uri("http://localhost:4007/wbm/config");
-            // On any failure an empty string is returned, which parses to a config with no sites.
+            // A failure is passed on, so the caller reports an error and not a config with no sites.
             var content = "";
             try
             {
@@ -57,6 +57,7 @@ namespace AgentRestApi.Configuration
             }
             catch (Exception)
             {
+                throw;
             }
             return content;
         }
@@ -137,8 +138,7 @@ namespace AgentRestApi.Configuration
                                 string tagName = Regex.Match(stringsPerLine[j], @"= ([\w\W]*)").Groups[1].Value;
                                 sitesToMonitor[sitesToMonitor.Count - 1].Tags.Add(new Tag(new List<string>()));
                                 // This assumes tag numbers arrive in order starting at 1. Any
-                                // exception from this indexing is caught below and yields an empty
-                                // site list.
+                                // exception from this indexing is passed on by the catch below.
                                 sitesToMonitor[sitesToMonitor.Count - 1].Tags[tagId - 1].TagName = tagName;
                             }
                             
@@ -182,9 +182,9 @@ namespace AgentRestApi.Configuration
             }
             catch (Exception)
             {
-                // Any parse failure discards all sites but keeps configId, so the caller still
-                // sees the id as current.
-                return new ExtensionConfig(configId, new List<ConfigFilter>());
+                // A parse failure is passed on, so the caller reports an error and keeps its
+                // previous id rather than taking a config with no sites as current.
+                throw;
             }
         }
     }
