@@ -1,5 +1,5 @@
 // Stand-in for the monitoring agent's REST API, which is another program and not part of this
-// project. It serves only the three calls that 001_AgentRestApi makes, on localhost:4007:
+// project. It serves only the three calls that AgentRestApi makes, on localhost:4007:
 // GET /wbm/id, GET /wbm/config and GET /wbm/measure, taking the config from a text file.
 using System;
 using System.IO;

@@ -1,6 +1,6 @@
 // Stand-in for the monitoring agent's shared memory, which the agent (another program, not part
 // of this project) creates. It makes the config map and the content pool that
-// 002_MemoryMappedFileAPI opens, then runs that program in this process: Mono's named memory maps
+// MemoryMappedFileAPI opens, then runs that program in this process: Mono's named memory maps
 // are seen only inside the process that made them.
 using System;
 using System.IO;
