@@ -162,14 +162,14 @@ namespace AgentRestApi.Configuration
                             // also contains "TIMEOUT".
                             if (stringsPerLine[j].ToUpper().Contains("TIMEOUT") && !stringsPerLine[j].ToUpper().Contains("INITIALTIMEOUT"))
                             {
-                                var regExp = int.Parse(Regex.Match(stringsPerLine[j], @"= ([\d]*)").Groups[1].Value);
-                                sitesToMonitor[sitesToMonitor.Count - 1].Timeout = regExp;
+                                var timeout = int.Parse(Regex.Match(stringsPerLine[j], @"= ([\d]*)").Groups[1].Value);
+                                sitesToMonitor[sitesToMonitor.Count - 1].Timeout = timeout;
                             }
 
                             if (stringsPerLine[j].ToUpper().Contains("INITIALTIMEOUT"))
                             {
-                                var regExp = int.Parse(Regex.Match(stringsPerLine[j], @"= ([\d]*)").Groups[1].Value);
-                                sitesToMonitor[sitesToMonitor.Count - 1].InitialTimeout = regExp;
+                                var initialTimeout = int.Parse(Regex.Match(stringsPerLine[j], @"= ([\d]*)").Groups[1].Value);
+                                sitesToMonitor[sitesToMonitor.Count - 1].InitialTimeout = initialTimeout;
                             }
                             j++;
                         }
