@@ -17,23 +17,22 @@ namespace MemoryMappedFileAPI.Writers
 
         public void WriteToMMF(string filter, string tag, ulong responseTime)
         {
-            MemoryMappedBinaryReaderWriter mmbrw = new MemoryMappedBinaryReaderWriter();
-            DateTime dt = new DateTime(1970,1,1);
-            // Seconds since the Unix epoch, counted in UTC; there are 10,000,000 ticks per second.
-            var timestamp = (ulong)(DateTime.UtcNow.Ticks-dt.Ticks)/10000000;
+            DateTime unixEpoch = new DateTime(1970,1,1);
+            // Seconds since the Unix epoch, counted in UTC.
+            var timestamp = (ulong)(DateTime.UtcNow.Ticks-unixEpoch.Ticks)/(ulong)TimeSpan.TicksPerSecond;
             // The header count is raised only once the slot is written, so a failed write adds no
             // item.
-            var temp = HeaderReader.ReadItemCount() + 1;
+            var placement = HeaderReader.ReadItemCount() + 1;
             var MaxNumberOfPlacements = HeaderReader.ReadMaxCount();
             // The offset table has an entry for MaxCount items and no more.
-            if (temp > MaxNumberOfPlacements)
+            if (placement > MaxNumberOfPlacements)
             {
                 throw new InvalidOperationException("The content pool is full");
             }
             int offset = 0;
-            if(temp>1)
+            if(placement>1)
             {
-                offset = HeaderReader.ReadOffset(temp - 1);
+                offset = HeaderReader.ReadOffset(placement - 1);
             }
 
             
@@ -71,7 +70,7 @@ namespace MemoryMappedFileAPI.Writers
                 }
                 else if (i < size-1)
                 {
-                    tagarray[i++] = (byte)46; 
+                    tagarray[i++] = (byte)'.'; 
                 }
             }
             ContentFileView.WriteArray(16 + MaxNumberOfPlacements * 4 + 20 + offset, tagarray, 0, tagarray.Length);
@@ -80,20 +79,20 @@ namespace MemoryMappedFileAPI.Writers
             ContentFileView.Write(16 + MaxNumberOfPlacements * 4 + 88 + offset, 1111L);
             ContentFileView.Write(16 + MaxNumberOfPlacements * 4 + 92 + offset, (short)443);
             // 95 is the last byte of a record (the port ends at +93).
-            int pos = temp > 1 ? 95 + offset : 95;
+            int pos = 95 + offset;
 
-            // The end position is written to table entry temp, which ReadOffset(temp) reads when
-            // locating the next item.
-            int index_shtoka = 16 + (4 * (temp>1?(temp-1):0));
+            // The end position is written to table entry placement, which ReadOffset(placement)
+            // reads when locating the next item.
+            int offsetEntryPosition = 16 + (4 * (placement>1?(placement-1):0));
             //Каде писнуваш за офсет
-            ContentFileView.Write(index_shtoka, pos);
+            ContentFileView.Write(offsetEntryPosition, pos);
             UpdateItemCount();
         }
 
         private int UpdateItemCount()
         {
             int itemCount = HeaderReader.ReadItemCount() + 1;
-            ContentFileView.Write(12, (System.Int16)itemCount);
+            ContentFileView.Write(12, (short)itemCount);
             return itemCount;
         }
 
