@@ -1,4 +1,3 @@
-using System;
 using System.IO.MemoryMappedFiles;
 
 namespace MemoryMappedFileAPI.Readers
@@ -32,23 +31,23 @@ namespace MemoryMappedFileAPI.Readers
         public int ReadItemCount()
         {
             // The item count is a 16-bit value at byte 12.
-            return (Int16)ContentFileView.ReadInt16(12);
+            return ContentFileView.ReadInt16(12);
         }
 
         public int ReadAvgItemSize()
         {
-            return (int)ContentFileView.ReadInt32(8);
+            return ContentFileView.ReadInt32(8);
         }
 
         public int ReadMaxCount()
         {
             // The max count is a 16-bit value at byte 4; it sets how large the offset table is.
-            return (Int16)ContentFileView.ReadInt16(4);
+            return ContentFileView.ReadInt16(4);
         }
 
         public int ReadTotalPoolSize()
         {
-            return (int)ContentFileView.ReadInt32(0);
+            return ContentFileView.ReadInt32(0);
         }
     }
 }
