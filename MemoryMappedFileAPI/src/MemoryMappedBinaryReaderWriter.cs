@@ -95,8 +95,8 @@ namespace MemoryMappedFileAPI
     {
         static void Main(string[] args)
         {
-            MemoryMappedBinaryReaderWriter OurDude = new MemoryMappedBinaryReaderWriter();
-            System.Console.WriteLine($"\nPress any key to continue...");
+            MemoryMappedBinaryReaderWriter readerWriter = new MemoryMappedBinaryReaderWriter();
+            System.Console.WriteLine("\nPress any key to continue...");
             System.Console.ReadLine();
         }
     }
