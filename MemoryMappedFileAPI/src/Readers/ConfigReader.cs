@@ -57,11 +57,11 @@ namespace MemoryMappedFileAPI.Readers
                             // Only one digit is captured, so tags are numbered 1 to 9. A list
                             // entry is added only when the tag count is below the number, so tags
                             // must appear in ascending order, or the indexing below throws.
-                            string IsTag = Regex.Match(lines[j].ToUpper(), @"TAG([0-9]).").Groups[1].Value;
+                            string TagDigit = Regex.Match(lines[j].ToUpper(), @"TAG([0-9]).").Groups[1].Value;
 
-                            if (IsTag != "")
+                            if (TagDigit != "")
                             {
-                                NumberOfTag = int.Parse(IsTag);
+                                NumberOfTag = int.Parse(TagDigit);
 
                                 if (tags.Count < NumberOfTag)
                                 {
