@@ -17,7 +17,7 @@ namespace MemoryMappedFileAPI.Readers
                 throw new ArgumentOutOfRangeException(nameof(offset));
             }
 
-            byte* accessorAddress = (byte*)0;
+            byte* accessorAddress = null;
             // The raw pointer is valid only between AcquirePointer and ReleasePointer, which is
             // why the release sits in finally.
             accessor.SafeMemoryMappedViewHandle.AcquirePointer(ref accessorAddress);
